@@ -1,0 +1,8 @@
+namespace Ixrodor.Providers.Twitter.Json
+{
+	public class TwitterHashtagEntity
+	{
+		public string text;
+		public int[] indices;
+	}
+}

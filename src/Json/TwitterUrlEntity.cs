@@ -1,0 +1,10 @@
+namespace Ixrodor.Providers.Twitter.Json
+{
+	public class TwitterUrlEntity
+	{
+		public string url;
+		public string display_url;
+		public int[] indices;
+		public string expanded_url;
+	}
+}

@@ -1,0 +1,12 @@
+namespace Ixrodor.Providers.Twitter
+{
+	public static class TwitterUtil
+	{
+		public static OAuthConsumer CreateConsumer(
+			string consumerKey, string consumerSecret)
+		{
+			string url = "https://api.twitter.com/oauth";
+			return new OAuthConsumer(url, consumerKey, consumerSecret);
+		}
+	}
+}
