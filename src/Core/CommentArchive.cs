@@ -1,0 +1,6 @@
+namespace Ixrodor.Providers {
+    using System.Collections.Generic;
+
+    public class CommentArchive : List<Comment> {
+    }
+}
