@@ -20,7 +20,8 @@ namespace Ixrodor.Providers.Twitter {
             // ・.NET：%E{第一バイト}%E{第二バイト}%{第三バイト}...つまり６バイト
             // ・RFC：%E{第一バイト}%{第二バイト}%{第三バイト}のみ、つまり４バイト
             //
-            foreach (char c in value) {
+            for (int i = 0; i < value.Length; i++) {
+                char c = value[i];
                 switch (c) {
                     case '-':
                     case '.':
@@ -38,9 +39,8 @@ namespace Ixrodor.Providers.Twitter {
                             sb.Append(((int)c).ToString("X2"));
                         }
                         else {
-                            // Each UTF-16 char is escaped on its own. A lone surrogate half of a
-                            // non-BMP character is passed to EscapeDataString without its pair.
-                            string escaped = Uri.EscapeDataString(c.ToString());
+                            // A surrogate pair is escaped as one character, its four UTF-8 bytes.
+                            string escaped = Uri.EscapeDataString(char.IsHighSurrogate(c) && i + 1 < value.Length ? value.Substring(i++, 2) : c.ToString());
                             sb.Append(escaped);
                         }
                         break;

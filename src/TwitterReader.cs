@@ -44,9 +44,9 @@ namespace Ixrodor.Providers.Twitter {
             this.track = query["track"];
             this.follow = query["follow"];
             this.locations = query["locations"];
-            // query["languages"] is null when the URL has no languages parameter, and Split then
-            // throws. An empty value gives an empty list, which accepts every language.
-            this.languages = query["languages"].Split(',')
+            // A missing or empty languages parameter gives an empty list, which accepts every
+            // language.
+            this.languages = (query["languages"] ?? string.Empty).Split(',')
                 .Select(lang => lang.Trim()).Where(lang => lang.Length > 0).ToArray();
             this.thread = new Thread(UndertakeRead);
             this.thread.Name = "Twitter:Read";
@@ -66,12 +66,11 @@ namespace Ixrodor.Providers.Twitter {
             try {
                 var client = TwitterService.CreateClient();
                 if (client == null) {
-                    // Without credentials, a fake error status is pushed every second until
-                    // disposal. Its XML is not JSON, so the consumer's deserializer rejects it.
+                    // Without credentials, a fake status is pushed every second until disposal, as
+                    // the JSON that the consumer's deserializer reads.
                     while (!this.Disposed) {
-                        const string FORMAT = "<status><created_at>{0}</created_at>\r\n<id>99999999999</id><text>{1}</text>\r\n<user><name>{2}</name><screen_name>{3}</screen_name></user></status>";
                         Status error = new Status();
-                        error.Text = string.Format(FORMAT, Chronos.Now.ToInvariantString("ddd MMM dd HH:mm:ss zz00 yyyy"), "USERNAME and/or PASSWORD are not set!!", "Ixrodor", "Ixrodor");
+                        error.Text = new JavaScriptSerializer().Serialize(new TwitterStatusInfo() { created_at = Chronos.Now.ToInvariantString("ddd MMM dd HH:mm:ss zz00 yyyy"), id = 99999999999, text = "USERNAME and/or PASSWORD are not set!!", user = new TwitterUserInfo() { name = "Ixrodor", screen_name = "Ixrodor" } });
                         error.Time = Chronos.UtcNow;
                         this.stream.Enqueue(error);
                         Thread.Sleep(1000);
@@ -108,7 +107,7 @@ namespace Ixrodor.Providers.Twitter {
                         sleepTime = this.networkErrorBackOff.RespondError();
                     }
                     catch (WebException ex) {
-                        sleepTime = this.httpErrorBackOff.RespondError();
+                        sleepTime = ex.Status == WebExceptionStatus.Timeout ? this.networkErrorBackOff.RespondError() : this.httpErrorBackOff.RespondError();
                         var httpWebResponse = ex.Response as HttpWebResponse;
                         switch (ex.Status) {
                             case WebExceptionStatus.ProtocolError: {
@@ -160,9 +159,8 @@ namespace Ixrodor.Providers.Twitter {
                                 }
                                 break;
                             case WebExceptionStatus.Timeout:
-                                // A timeout counts against the network chain, which only IO/socket
-                                // errors advance here. Unless that chain has reached 3, the
-                                // timeout is not shown.
+                                // A timeout counts against the network chain. Unless that chain has
+                                // reached 3, the timeout is not shown.
                                 if (this.networkErrorBackOff.ChainCount >= 3) {
                                     ex.HelpLink = "サーバとの通信がタイムアウトしました";
                                 }
