@@ -5,7 +5,7 @@ namespace Ixrodor.Providers.Twitter
 		public static OAuthConsumer CreateConsumer(
 			string consumerKey, string consumerSecret)
 		{
-			string url = "https://api.twitter.com/oauth";
+			string url = (TwitterClient.UseHttpsProtocol ? "https" : "http") + "://api.twitter.com/oauth";
 			return new OAuthConsumer(url, consumerKey, consumerSecret);
 		}
 	}
