@@ -19,7 +19,7 @@ namespace Ixrodor.Providers {
             Uri location;
             if (Uri.TryCreate(url, UriKind.Absolute, out location)) {
                 foreach (var service in Service.registered) {
-                    if (service.Hosts.Contains(location.Host, StringComparer.OrdinalIgnoreCase) && service.ParseUrlImpl(location, out bdesc, out adesc)) {
+                    if (service.Hosts.Contains(location.Host) && service.ParseUrlImpl(location, out bdesc, out adesc)) {
                         return service;
                     }
                 }
