@@ -90,9 +90,12 @@ namespace Stubs.Twitter {
                 }
                 else {
                     lock (this.users) {
-                        body = this.Check(request.HttpMethod, url, parameters, out status);
+                        body = this.Check(request.HttpMethod, url, parameters);
                     }
-                    if (body == null) {
+                    if (body != null) {
+                        status = 401;
+                    }
+                    else {
                         body = this.Serve(endpoint, context, parameters, out status);
                     }
                 }
@@ -116,10 +119,9 @@ namespace Stubs.Twitter {
         }
 
         /// <summary>
-        /// The OAuth check: null when it holds, else the reason, with status 401.
+        /// The OAuth check: null when it holds, else the reason.
         /// </summary>
-        private string Check(string method, Uri url, NameValueCollection parameters, out int status) {
-            status = 401;
+        private string Check(string method, Uri url, NameValueCollection parameters) {
             if (parameters["oauth_consumer_key"] != this.consumerKey) {
                 return "unknown consumer key\n";
             }
@@ -129,7 +131,6 @@ namespace Stubs.Twitter {
                 this.accessTokens.TryGetValue(name, out token);
             }
             var reason = OAuthCheck.Verify(method, url, parameters, this.consumerSecret, token == null ? string.Empty : token.Secret);
-            status = reason == null ? 200 : 401;
             return reason == null ? null : reason + "\n";
         }
 
