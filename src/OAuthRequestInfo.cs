@@ -7,13 +7,13 @@ namespace Ixrodor.Providers.Twitter {
         public string RequestTokenSecret;
 
         /// <summary>
-        /// The raw reply is appended unchanged to the authorize URL, so the oauth_token inside it
-        /// is what the user's browser receives.
+        /// Only the oauth_token of the reply goes on the authorize URL that the user's browser
+        /// receives; the token secret stays here.
         /// </summary>
         public static OAuthRequestInfo FromUrlEncodedString(string encodedText, string authorizeUrl) {
             var nvc = HttpUtility.ParseQueryString(encodedText);
             return new OAuthRequestInfo() {
-                RequestUrl = authorizeUrl + "?" + encodedText,
+                RequestUrl = authorizeUrl + "?oauth_token=" + HttpUtility.UrlEncode(nvc["oauth_token"]),
                 RequestToken = nvc["oauth_token"],
                 RequestTokenSecret = nvc["oauth_token_secret"],
             };

@@ -102,7 +102,7 @@ namespace Ixrodor.Providers.Twitter
 
 							case 2:
 							case 3:
-								streamName = streamName + "?follow=" + p[1];
+								streamName = streamName + "?follow=" + p[0];
 								bdesc = BoardDesc.Create(new BoardKey(this, p[0]), Domain, p[0]);
 								adesc = ArticleDesc.Create(new ArticleKey(this, p[0], streamName), Domain, p[0], streamName);
 								return true;

@@ -53,7 +53,7 @@ namespace Ixrodor.Tests {
         public void UserUrlOpensAReaderThatFollowsTheUser() {
             Service service;
             ArticleDesc desc;
-            using (Open("http://twitter.com/twtv/alice", out service, out desc)) {
+            using (Open("http://twitter.com/alice/status/123", out service, out desc)) {
                 Assert.EndsWith("?follow=alice", desc.WebEntityUrl.Query);
             }
         }

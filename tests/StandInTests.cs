@@ -70,6 +70,7 @@ namespace Ixrodor.Tests {
         [Fact]
         public void PinFlowFillsAccessInfoAndAWrongPinFails() {
             var url = this.Run("auth").Trim();
+            Assert.DoesNotContain("oauth_token_secret", url);
             Authorize(url, "carol", "ja");
             Assert.Contains("401", this.Run("pin 0"));
             Assert.Null(TwitterService.AccessInfo.AccessToken);
