@@ -67,10 +67,10 @@ namespace Ixrodor.Providers.Twitter {
                         requestPOST.ContentLength = postData.Length;
                         requestPOST.Timeout = 10000;
                         requestPOST.Expect = string.Empty;
-                        Stream requestStream = requestPOST.GetRequestStream();
-                        Utility.WriteBytes(requestStream, postData);
-                        requestStream.Flush();
-                        requestStream.Close();
+                        using (Stream requestStream = requestPOST.GetRequestStream()) {
+                            Utility.WriteBytes(requestStream, postData);
+                            requestStream.Flush();
+                        }
                         return (HttpWebResponse)requestPOST.GetResponse();
                     }
                 default:

@@ -99,9 +99,10 @@ namespace Ixrodor.Providers.Twitter {
             string key = OAuthUtil.UrlEncode(consumerSecret) + "&" + OAuthUtil.UrlEncode(tokenSecret);
             // ASCII is lossless here because UrlEncode has already reduced every character to
             // ASCII.
-            var algorithm = new HMACSHA1(Encoding.ASCII.GetBytes(key));
-            var byteText = Encoding.ASCII.GetBytes(text);
-            return Convert.ToBase64String(algorithm.ComputeHash(byteText), Base64FormattingOptions.None);
+            using (var algorithm = new HMACSHA1(Encoding.ASCII.GetBytes(key))) {
+                var byteText = Encoding.ASCII.GetBytes(text);
+                return Convert.ToBase64String(algorithm.ComputeHash(byteText), Base64FormattingOptions.None);
+            }
         }
     }
 }
