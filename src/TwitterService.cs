@@ -153,7 +153,7 @@ namespace Ixrodor.Providers.Twitter
 			return CommentType.Normal | CommentType.Verified;
 		}
 
-		protected override CommentContents ExtractCommectContentsImpl(
+		protected override CommentContents ExtractCommentContentsImpl(
 			ArticleKey articleKey, Comment comment)
 		{
 			var post_time = InvariantDateTime.ParseExact(comment.Data[3],

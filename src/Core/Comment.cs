@@ -18,7 +18,7 @@ namespace Ixrodor.Providers {
         public string[] Body { get; private set; }
 
         /// <summary>
-        /// The service's own fields, which its ExtractCommectContentsImpl reads.
+        /// The service's own fields, which its ExtractCommentContentsImpl reads.
         /// </summary>
         public string[] Data { get; private set; }
 

@@ -48,7 +48,7 @@ namespace Ixrodor.Providers {
         }
 
         public CommentContents ExtractCommentContents(ArticleKey articleKey, Comment comment) {
-            return this.ExtractCommectContentsImpl(articleKey, comment);
+            return this.ExtractCommentContentsImpl(articleKey, comment);
         }
 
         protected abstract bool ParseUrlImpl(Uri location, out BoardDesc? bdesc, out ArticleDesc? adesc);
@@ -61,7 +61,7 @@ namespace Ixrodor.Providers {
 
         protected abstract CommentType CheckCommentTypeImpl(int number, string[] body, string[] data);
 
-        protected abstract CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment);
+        protected abstract CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment);
 
         protected abstract PostingSession CreatePostingSessionImpl(ArticleDesc desc, string author, string mailto, string[] body);
     }
