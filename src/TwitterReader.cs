@@ -25,7 +25,7 @@ namespace Ixrodor.Providers.Twitter {
             public Exception Exception;
         }
 
-        private readonly ConcurrentQueue<Status> stream = new ConcurrentQueue<Status>();
+        private readonly ConcurrentQueue<Status> queue = new ConcurrentQueue<Status>();
         private readonly TwitterBackOffAlgorithm networkErrorBackOff = TwitterBackOffAlgorithm.CreateForNetworkError();
         private readonly TwitterBackOffAlgorithm httpErrorBackOff = TwitterBackOffAlgorithm.CreateForHttpError();
         private TimeSpan ClockDiff = TimeSpan.Zero;
@@ -48,7 +48,7 @@ namespace Ixrodor.Providers.Twitter {
             // language.
             this.languages = (query["languages"] ?? string.Empty).Split(',')
                 .Select(lang => lang.Trim()).Where(lang => lang.Length > 0).ToArray();
-            this.thread = new Thread(UndertakeRead);
+            this.thread = new Thread(ReadStream);
             this.thread.Name = "Twitter:Read";
             this.thread.Start();
         }
@@ -60,7 +60,7 @@ namespace Ixrodor.Providers.Twitter {
             this.thread.Join(TimeSpan.FromSeconds(3.0));
         }
 
-        private void UndertakeRead() {
+        private void ReadStream() {
             // A background thread does not keep the process alive if the join times out.
             Thread.CurrentThread.IsBackground = true;
             try {
@@ -72,7 +72,7 @@ namespace Ixrodor.Providers.Twitter {
                         Status error = new Status();
                         error.Text = new JavaScriptSerializer().Serialize(new TwitterStatusInfo() { created_at = Chronos.Now.ToInvariantString("ddd MMM dd HH:mm:ss zz00 yyyy"), id = 99999999999, text = "USERNAME and/or PASSWORD are not set!!", user = new TwitterUserInfo() { name = "Ixrodor", screen_name = "Ixrodor" } });
                         error.Time = Chronos.UtcNow;
-                        this.stream.Enqueue(error);
+                        this.queue.Enqueue(error);
                         Thread.Sleep(1000);
                     }
                     return;
@@ -94,7 +94,7 @@ namespace Ixrodor.Providers.Twitter {
                                     Status status = new Status();
                                     status.Text = json;
                                     status.Time = Chronos.UtcNow;
-                                    this.stream.Enqueue(status);
+                                    this.queue.Enqueue(status);
                                 }
                             }
                             response.Close();
@@ -178,7 +178,7 @@ namespace Ixrodor.Providers.Twitter {
                             Status error = new Status();
                             error.Time = Chronos.UtcNow;
                             error.Exception = ex;
-                            this.stream.Enqueue(error);
+                            this.queue.Enqueue(error);
                         }
                     }
                     // The wait is slept in 1 s steps so disposal is noticed within a second. j
@@ -193,11 +193,11 @@ namespace Ixrodor.Providers.Twitter {
             }
         }
 
-        private static readonly System.Text.RegularExpressions.Regex reHtmlTag = new Regex("<[^>]+>", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
+        private static readonly Regex reHtmlTag = new Regex("<[^>]+>", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
         /// <summary>
         /// Matches a hashtag together with the spaces on one side of it.
         /// </summary>
-        private static readonly System.Text.RegularExpressions.Regex reHashTag = new Regex("(?<=[^ ]) +#(\\w|_)+|#(\\w|_)+ +(?=[^ ])", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
+        private static readonly Regex reHashTag = new Regex("(?<=[^ ]) +#(\\w|_)+|#(\\w|_)+ +(?=[^ ])", RegexOptions.Compiled | RegexOptions.ExplicitCapture);
 
         /// <summary>
         /// One span of the post text and what replaces it. Indices holds [start, end) from the
@@ -255,7 +255,7 @@ namespace Ixrodor.Providers.Twitter {
         public override void GetNewCommentsImpl<T>(CommentArchiveHandler<T> handler, T state) {
             var archive = new CommentArchive();
             Status status;
-            while (this.stream.TryDequeue(out status)) {
+            while (this.queue.TryDequeue(out status)) {
                 if (status.Exception != null) {
                     var time = status.Time.ToUniversalTime();
                     // An error comment carries the exception message and HelpLink as its two
@@ -296,7 +296,7 @@ namespace Ixrodor.Providers.Twitter {
                                     replaceCandidates.AddRange(hashTags.Select(tag => new ReplaceInfo(tag)));
                                 }
                                 if (userMentions != null) {
-                                    replaceCandidates.AddRange(userMentions.Select(rf => new ReplaceInfo(rf)));
+                                    replaceCandidates.AddRange(userMentions.Select(mention => new ReplaceInfo(mention)));
                                 }
                                 replaceCandidates.Sort();
                             }
