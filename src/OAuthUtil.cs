@@ -1,7 +1,6 @@
 namespace Ixrodor.Providers.Twitter {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
     using System.Security.Cryptography;
     using System.Text;
 

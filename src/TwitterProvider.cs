@@ -1,8 +1,6 @@
 namespace Ixrodor.Providers.Twitter {
-    using System;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Exported through MEF as a Provider, so it is found without being registered anywhere else.

@@ -2,9 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using System.Globalization;
 using System.IO;
-using System.Web.Script.Serialization;
-
-using Ixrodor.Providers.Twitter.Json;
 
 namespace Ixrodor.Providers.Twitter
 {
@@ -79,8 +76,8 @@ namespace Ixrodor.Providers.Twitter
 			Uri location, out BoardDesc? bdesc, out ArticleDesc? adesc)
 		{
 			var streamName = "tw-";
-			long t = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-			streamName = streamName + t.ToString();
+			long unixTime = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+			streamName = streamName + unixTime.ToString();
 			switch (location.Host)
 			{
 				case "twitter.com":
@@ -156,15 +153,15 @@ namespace Ixrodor.Providers.Twitter
 		protected override CommentContents ExtractCommentContentsImpl(
 			ArticleKey articleKey, Comment comment)
 		{
-			var post_time = InvariantDateTime.ParseExact(comment.Data[3],
+			var postTime = InvariantDateTime.ParseExact(comment.Data[3],
 				"yyyy/MM/dd HH:mm:ss.FFF", DateTimeStyles.None);
-			post_time = DateTime.SpecifyKind(post_time, DateTimeKind.Utc);
+			postTime = DateTime.SpecifyKind(postTime, DateTimeKind.Utc);
 			return new CommentContents(
 				comment,
 				comment.Data[0],
 				comment.Data[1],
 				comment.Data[2],
-				post_time);
+				postTime);
 		}
 
 		protected override PostingSession CreatePostingSessionImpl(
